@@ -9,7 +9,7 @@ using System.Web.Services.Protocols;
 
 namespace UtilsRoot
 {
-    class CProcessaEvento
+    public class CProcessaEvento
     {
         public static string VerificaLocalizacao = "N";
         public static string ObtemCidadeRegiao = "N";
@@ -713,7 +713,7 @@ namespace UtilsRoot
 
         private static string FindTokenName(int IdToken)
         {
-            return cToken.GetToken2(IdToken);
+            return FindTokenNameBD(IdToken);
         }
 
         private static string FindTokenNameBD(int IdToken)

@@ -373,7 +373,7 @@ namespace UtilsRoot
                 "INNER JOIN tOpRemota OP ON CAV.IdSequencia = OP.IdSequencia " +
                 "WHERE OP.DiagnosticoOpRemota = 0 AND CAV.IdTerminal = " +
                 IdTerminal.ToString() + " AND  CAV.NumOrdemRef = " + IdAlvo.ToString() + " " +
-                "\u001DORDER BY CAV.IdSequencia DESC ";
+                " ORDER BY CAV.IdSequencia DESC ";
             OSS Q = new OSS(sqlCmd, "dbZalnoNo");
             try
             {
@@ -1286,8 +1286,8 @@ namespace UtilsRoot
             }
             try
             {
-                vcomplemento = vcomplementoevt.Substring(0, 8);
-                vcomplementoevt = vcomplementoevt.Remove(0, 8);
+                vcomplemento = vcomplementoevt.Substring(0, 16);
+                vcomplementoevt = vcomplementoevt.Remove(0, 16);
                 complemento = HexToDouble(vcomplemento);
             }
             catch (Exception er)
@@ -1848,7 +1848,7 @@ namespace UtilsRoot
                                     if (Evento == 149)
                                     {
                                         siNumero = UtilsRoot.CProcessaEvento.Hex2Int(compValorToken.Substring(((compValorToken.TrimEnd(new char[0]).Length == 8 ? 4 : 12)), 2)).ToString();
-                                        SequenciaSaida = UtilsRoot.CProcessaEvento.StrToInt(siNumero.Substring(0, 8));
+                                        SequenciaSaida = UtilsRoot.CProcessaEvento.StrToInt(siNumero);
                                         sComplemento += " <SequenciaSaida> " + SequenciaSaida.ToString() + " </SequenciaSaida>";
                                     }
                                 }

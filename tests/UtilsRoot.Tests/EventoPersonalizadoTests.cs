@@ -1,0 +1,37 @@
+using Xunit;
+
+namespace UtilsRoot.Tests
+{
+    //Evento 104: variáveis do complemento dispostas por tEventoPersonalizado, tDef_Modulo_Porta e tDef_Variavel
+    public class EventoPersonalizadoTests
+    {
+        private static string Variaveis(params int[] Tipos)
+        {
+            string Linhas = "INSERT INTO tEventoPersonalizado (IdEvento, Sistema, Descricao, Tipo";
+            for (int i = 1; i <= Tipos.Length; i++)
+                Linhas += ", Modulo" + i + "_Porta" + i;
+            Linhas += ") VALUES (7, 2, 'Carga', 1";
+            for (int i = 1; i <= Tipos.Length; i++)
+                Linhas += ", " + (65536 + i);
+            Linhas += ");";
+            for (int i = 1; i <= Tipos.Length; i++)
+                Linhas += "INSERT INTO tDef_Modulo_Porta VALUES (1, " + i + ", 'Porta', " + Tipos[i - 1] + ");" +
+                    "INSERT INTO tDef_Variavel VALUES (1, " + i + ", 0, '', 'Var" + i + "');";
+            return Linhas;
+        }
+
+        private static string Decodifica(string Complemento)
+        {
+            bool Continua = false;
+            return CProcessaEvento.PackXMLTeleEvento("#5,0,68#EB,0,7#F0,0,2#3A,0," + Complemento, "1", ref Continua, 10);
+        }
+
+        [Fact]
+        public void Real64_LeDezesseisDigitosEDeixaOResto()
+        {
+            Banco.Cria(Variaveis(9, 2));
+
+            Assert.Contains("<Var1> 10 </Var1><Var2> 5 </Var2>", Decodifica("402400000000000005"));
+        }
+    }
+}

@@ -20,10 +20,9 @@ namespace UtilsRoot.Tests
             return Linhas;
         }
 
-        private static string Decodifica(string Complemento)
+        private static string Evento104(string Complemento)
         {
-            bool Continua = false;
-            return CProcessaEvento.PackXMLTeleEvento("#5,0,68#EB,0,7#F0,0,2#3A,0," + Complemento, "1", ref Continua, 10);
+            return Banco.Decodifica("#5,0,68#EB,0,7#F0,0,2#3A,0," + Complemento);
         }
 
         [Fact]
@@ -31,7 +30,16 @@ namespace UtilsRoot.Tests
         {
             Banco.Cria(Variaveis(9, 2));
 
-            Assert.Contains("<Var1> 10 </Var1><Var2> 5 </Var2>", Decodifica("402400000000000005"));
+            Assert.Contains("<Var1> 10 </Var1><Var2> 5 </Var2>", Evento104("402400000000000005"));
+        }
+
+        [Fact]
+        public void Variaveis_ComSinalSemSinalEReal32_NomeadasPorIdentificador()
+        {
+            Banco.Cria(Variaveis(1, 4, 8));
+
+            Assert.Contains(" <DescEvtPersonalizado> Carga </DescEvtPersonalizado> <TipoEvtPersonalizado>   1 </TipoEvtPersonalizado>  <Complemento> " +
+                "<Var1> -1 </Var1><Var2> 65534 </Var2><Var3> 10 </Var3> </Complemento> ", Evento104("FFFFFE41200000"));
         }
     }
 }

@@ -82,7 +82,7 @@ namespace UtilsRoot
 
         private static string IncSecao(string sXML, string sSecao, string sVar, string sVal)
         {
-            return string.Format((string)"{0} <{1}{2}> {3} <{4}{5}> ",
+            return string.Format((string)"{0} <{1}{2}> {3} </{4}{5}> ",
                 (string)sXML, (string)sSecao, (string)sVar, (string)sVal, (string)sSecao, (string)sVar);
         }        
 
@@ -2020,7 +2020,7 @@ namespace UtilsRoot
             string sTemp;
             string sRetorno="";
 
-            iPos = Post.IndexOf('#' + IdToken);
+            iPos = Post.IndexOf('#' + IdToken + ',');
 
             if (iPos < 0)
                 return sRetorno;
@@ -2041,7 +2041,7 @@ namespace UtilsRoot
 
             iPos++;
             sTemp = "";
-            while ((iPos < Post.Length-1) && ((Post[iPos] != ',') && (Post[iPos] != '#')))
+            while ((iPos < Post.Length) && ((Post[iPos] != ',') && (Post[iPos] != '#')))
             {
                 sTemp += Post[iPos];
                 iPos++;

@@ -23,12 +23,12 @@ namespace UtilsRoot.Tests
         }
 
         [Fact]
-        public void Evento140_GravaCallProgressETentativa()
+        public void Evento140_GravaCallProgressETentativa_TokenExatoAteOFimDoPost()
         {
             Banco.Cria("INSERT INTO tTelecomando (IdSequencia, IdSeqMsg, StatusEnvio, Tentativas) VALUES (1, 12, 16, 2);");
             int Erros = 0;
 
-            Assert.Contains("<NumeroSequenciaCtrl>1</NumeroSequenciaCtrl>", Ctrl("#5,0,8C#27,0,12#A4,0,4#30,0,0", ref Erros));
+            Assert.Contains("<NumeroSequenciaCtrl>1</NumeroSequenciaCtrl>", Ctrl("#58,0,1#5,0,8C#27,0,12#30,0,0#A4,0,4", ref Erros));
             Assert.Equal("4|3", Banco.Valor("SELECT CallProgress || '|' || Tentativas FROM tTelecomando"));
         }
     }

@@ -62,13 +62,13 @@ namespace UtilsRoot.Tests
 
             string Xml = Banco.Decodifica("#5,0,39#39,0,1#3A,0,361E050000C80078");
 
-            Assert.Contains("<RISOLAR_Tensao_Bat>    12.0 ", Xml);
-            Assert.Contains("<RISOLAR_Tensao_Painel>    20.0 ", Xml);
-            Assert.Contains("<RISOLAR_Corrente_Bat> 5 ", Xml);
-            Assert.Contains("<RISOLAR_Temperatura> 30 ", Xml);
-            Assert.Contains("<RISOLAR_Alimentacao> 2 ", Xml);
-            Assert.Contains("<RISOLAR_Carregador> 1 ", Xml);
-            Assert.Contains("<RISOLAR_Nivel_Bateria> 3 ", Xml);
+            Assert.Contains("<RISOLAR_Tensao_Bat>    12.0 </RISOLAR_Tensao_Bat>", Xml);
+            Assert.Contains("<RISOLAR_Tensao_Painel>    20.0 </RISOLAR_Tensao_Painel>", Xml);
+            Assert.Contains("<RISOLAR_Corrente_Bat> 5 </RISOLAR_Corrente_Bat>", Xml);
+            Assert.Contains("<RISOLAR_Temperatura> 30 </RISOLAR_Temperatura>", Xml);
+            Assert.Contains("<RISOLAR_Alimentacao> 2 </RISOLAR_Alimentacao>", Xml);
+            Assert.Contains("<RISOLAR_Carregador> 1 </RISOLAR_Carregador>", Xml);
+            Assert.Contains("<RISOLAR_Nivel_Bateria> 3 </RISOLAR_Nivel_Bateria>", Xml);
             Assert.DoesNotContain("RISOLAR_", Banco.Decodifica("#5,0,39#39,0,0#3A,0,361E050000C80078"));
         }
 

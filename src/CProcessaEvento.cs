@@ -39,12 +39,12 @@ namespace UtilsRoot
         private static float HexToSingle(string strHex)
         {
             byte[] bBytes = new byte [4];
-            IntPtr iptr = Marshal.AllocHGlobal(4);
             float[] f = new float[1];
             bBytes[3] = (byte)Hex2Int(strHex.Substring(0, 2));
             bBytes[2] = (byte)Hex2Int(strHex.Substring(2, 2));
             bBytes[1] = (byte)Hex2Int(strHex.Substring(4, 2));
             bBytes[0] = (byte)Hex2Int(strHex.Substring(6, 2));
+            IntPtr iptr = Marshal.AllocHGlobal(4);
             Marshal.Copy(bBytes, 0, iptr, 4);
             Marshal.Copy(iptr, f, 0, 1);
             Marshal.FreeHGlobal(iptr);
@@ -54,7 +54,6 @@ namespace UtilsRoot
         private static double HexToDouble(string strHex)
         {
             byte[] bBytes = new byte[8];
-            IntPtr iptr = Marshal.AllocHGlobal(8);
             double[] f = new double[1];
             bBytes[7] = (byte)Hex2Int(strHex.Substring(0, 2));
             bBytes[6] = (byte)Hex2Int(strHex.Substring(2, 2));
@@ -64,6 +63,7 @@ namespace UtilsRoot
             bBytes[2] = (byte)Hex2Int(strHex.Substring(10, 2));
             bBytes[1] = (byte)Hex2Int(strHex.Substring(12, 2));
             bBytes[0] = (byte)Hex2Int(strHex.Substring(14, 2));
+            IntPtr iptr = Marshal.AllocHGlobal(8);
             Marshal.Copy(bBytes, 0, iptr, 8);
             Marshal.Copy(iptr, f, 0, 1);
             Marshal.FreeHGlobal(iptr);
@@ -654,14 +654,14 @@ namespace UtilsRoot
             for (int iP = 0; iP < l; iP++)
             {
                 char[] cIn =
-              {  '&','Á','À','Ã','Â','Ä','á','à','ã','â','ä','É','È','Ê','Ë','é','è','ê','ë',
+              {  'Á','À','Ã','Â','Ä','á','à','ã','â','ä','É','È','Ê','Ë','é','è','ê','ë',
                  'Í','Ì','Î','Ï','í','ì','î','ï','Ó','Õ','Ò','Ô','Ö','ó','ò','õ','ô','ö','Ú',
                  'Ù','Û','Ü','ú','ù','û','ü','Ç','ç','Ñ','ñ','¹','²','³','£','¢','¬','§','ª','º','°','~','^','´','`','¨','\''};
                 
                 pos = Array.IndexOf(cIn, sText[iP]);
                 if (pos >= 0)
                 {
-                    char[] cOut = {'e', 'A', 'A', 'A', 'A', 'A', 'a', 'a', 'a', 'a', 'a', 'E', 'E', 'E', 'E', 'e', 'e', 'e', 'e',
+                    char[] cOut = {'A', 'A', 'A', 'A', 'A', 'a', 'a', 'a', 'a', 'a', 'E', 'E', 'E', 'E', 'e', 'e', 'e', 'e',
                  'I', 'I', 'I', 'I', 'i', 'i', 'i', 'i', 'O', 'O', 'O', 'O', 'O', 'o', 'o', 'o', 'o', 'o', 'U',
                  'U', 'U', 'U', 'u', 'u', 'u', 'u', 'C', 'c', 'N', 'n', ' ', ' ',' ',' ',' ',' ',' ',' ',' ',' ',
                  ' ', ' ',' ',' ',' ',' '};
@@ -1162,8 +1162,8 @@ namespace UtilsRoot
             {
                 WSLog.saveLOG("ProcessaComplementoDATA " + vcomplementoevt + "  Erro = " + er.Message);
             }
-            totalHoras = (complemento + 92048400) / 3600.0;
-            dataCalculada = new DateTime((int)(totalHoras));
+            totalHoras = complemento / 3600.0;
+            dataCalculada = new DateTime(1970, 1, 1).AddHours(totalHoras);
             return dataCalculada.ToString();
         }
 
@@ -1189,7 +1189,7 @@ namespace UtilsRoot
                 WSLog.saveLOG("ProcessaComplementoHORA " + vcomplementoevt + "  Erro = " + er.Message);
             }
             totalHoras = complemento / 3600.0;
-            dataCalculada = new DateTime((int)(totalHoras));
+            dataCalculada = new DateTime(1970, 1, 1).AddHours(totalHoras);
             return dataCalculada.Hour.ToString();
         }
 
@@ -1214,8 +1214,8 @@ namespace UtilsRoot
             {
                 WSLog.saveLOG("ProcessaComplementoDATAHORA " + vcomplementoevt + "  Erro = " + er.Message);
             }
-            totalHoras = (complemento + 92048400) / 3600.0;
-            dataCalculada = new DateTime((int)(totalHoras));
+            totalHoras = complemento / 3600.0;
+            dataCalculada = new DateTime(1970, 1, 1).AddHours(totalHoras);
             return dataCalculada.ToString();
         }
 

@@ -34,6 +34,15 @@ namespace UtilsRoot.Tests
         }
 
         [Fact]
+        public void HoraDataEDataHora_SegundosDesde1970()
+        {
+            Banco.Cria(Variaveis(12, 13, 14));
+
+            Assert.Contains("<Var1> 14 </Var1><Var2> 12/14/2025 10:30:00 </Var2><Var3> 12/14/2025 10:30:00 </Var3>",
+                Evento104("0000C4E0693E91A8693E91A8"));
+        }
+
+        [Fact]
         public void Variaveis_ComSinalSemSinalEReal32_NomeadasPorIdentificador()
         {
             Banco.Cria(Variaveis(1, 4, 8));
